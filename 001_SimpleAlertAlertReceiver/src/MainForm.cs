@@ -481,7 +481,15 @@ namespace SimpleAlert.AlertReceiver
                      if (url != null && url.StartsWith("http://"))
                      {
                             this.m_distLinkLabel.LinkVisited = true;
-                            System.Diagnostics.Process.Start(url);
+                            // Mono cannot start an address on Linux; the desktop's opener is asked.
+                            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                            {
+                                   System.Diagnostics.Process.Start("xdg-open", url);
+                            }
+                            else
+                            {
+                                   System.Diagnostics.Process.Start(url);
+                            }
                      }
               }
 

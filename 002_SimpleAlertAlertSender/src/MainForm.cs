@@ -118,7 +118,7 @@ namespace SimpleAlert.AlertSender
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
 			this.MaximizeBox = false;
 			this.Name = "MainForm";
-			this.Text = "Alert Sernder";
+			this.Text = "Alert Sender";
 			this.Load += new System.EventHandler(this.MainForm_Load);
 			this.ResumeLayout(false);
 		}

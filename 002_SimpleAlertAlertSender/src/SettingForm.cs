@@ -317,7 +317,15 @@ namespace SimpleAlert.AlertSender
 			if( url!=null && url.StartsWith("http://") )
 			{
 				m_distLinkLabel.LinkVisited = true;
-				Process.Start(url);
+				// Mono cannot start an address on Linux; the desktop's opener is asked.
+				if( Environment.OSVersion.Platform==PlatformID.Unix )
+				{
+					Process.Start("xdg-open", url);
+				}
+				else
+				{
+					Process.Start(url);
+				}
 			}
 		}
 	}
