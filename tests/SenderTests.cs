@@ -24,6 +24,13 @@ public class SenderTests : IDisposable
 		form = Find<Sender>(f => f.Visible);
 	}
 
+	SettingForm OpenSettings()
+	{
+		SettingForm[] before = Application.OpenForms.OfType<SettingForm>().ToArray();
+		form.BeginInvoke((Action)(() => Get<Button>(form, "m_settingButton").PerformClick()));
+		return Find<SettingForm>(f => f.Visible && !before.Contains(f));
+	}
+
 	public void Dispose()
 	{
 		if (main != null && !main.IsCompleted)
@@ -88,8 +95,7 @@ public class SenderTests : IDisposable
 		using (UdpClient listener = Listen())
 		{
 			OpenWindow();
-			form.BeginInvoke((Action)(() => Get<Button>(form, "m_settingButton").PerformClick()));
-			SettingForm dialog = Find<SettingForm>(f => f.Visible);
+			SettingForm dialog = OpenSettings();
 			TextBox host = Get<TextBox>(dialog, "m_hostTextBox");
 			NumericUpDown portBox = Get<NumericUpDown>(dialog, "m_portNumericUpDown");
 			On(dialog, () =>
@@ -107,10 +113,9 @@ public class SenderTests : IDisposable
 			Assert.Contains(Add("host", "127.0.0.1"), config);
 			Assert.Contains(Add("port", Port(listener)), config);
 
-			form.BeginInvoke((Action)(() => Get<Button>(form, "m_settingButton").PerformClick()));
-			dialog = Find<SettingForm>(f => f.Visible && f != dialog);
-			On(dialog, () => { host.Text = "elsewhere"; Get<Button>(dialog, "m_cancelButton").PerformClick(); });
-			On(form, () => Get<Button>(form, "m_sendButton").Focus());
+			dialog = OpenSettings();
+			On(dialog, () => { Get<TextBox>(dialog, "m_hostTextBox").Text = "elsewhere"; Get<Button>(dialog, "m_cancelButton").PerformClick(); });
+			Until(() => !dialog.Modal);
 			Assert.Equal("127.0.0.1", Get<string>(form, "m_sendHost"));
 			On(form, () => { Get<TextBox>(form, "m_alertTextBox").Text = "to the new port"; Get<Button>(form, "m_sendButton").PerformClick(); });
 			Assert.Equal("to the new port", Receive(listener));
@@ -121,8 +126,7 @@ public class SenderTests : IDisposable
 	public void AboutShowsVersionCopyrightAndOpensTheDistributionSite()
 	{
 		OpenWindow();
-		form.BeginInvoke((Action)(() => Get<Button>(form, "m_settingButton").PerformClick()));
-		SettingForm dialog = Find<SettingForm>(f => f.Visible);
+		SettingForm dialog = OpenSettings();
 		Assert.Equal("AlertSender Version " + Application.ProductVersion, Get<Label>(dialog, "m_versionLabel").Text);
 		Assert.Equal("1.0.0", typeof(Sender).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion);
 		Assert.Equal("Copyright (C) The authors", Get<Label>(dialog, "m_authorLabel").Text);
