@@ -89,6 +89,15 @@ static class Program
 		control.Invoke(action);
 	}
 
+	/// <summary>Whether the form's window is on the screen: under Mono, Visible can say otherwise.</summary>
+	public static bool Shown(Form form)
+	{
+		MethodInfo isVisible = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("IsVisible", Any);
+		bool shown = false;
+		On(form, () => shown = (bool)isVisible.Invoke(null, new object[] { form.Handle }));
+		return shown;
+	}
+
 	public static string Add(string key, object value)
 	{
 		return string.Format("<add key=\"{0}\" value=\"{1}\" />", key, value);
@@ -106,6 +115,15 @@ static class Program
 	public static int Port(UdpClient client)
 	{
 		return ((IPEndPoint)client.Client.LocalEndPoint).Port;
+	}
+
+	public static void Send(int port, string message)
+	{
+		using (UdpClient client = new UdpClient())
+		{
+			byte[] data = Encoding.Default.GetBytes(message);
+			client.Send(data, data.Length, "localhost", port);
+		}
 	}
 
 	/// <summary>The next datagram, or null when none comes in time.</summary>

@@ -30,6 +30,8 @@ namespace SimpleAlert.AlertReceiver
               private UdpClient m_alertReceiver = null;
               /// <summary>拡散波受信スレッドのインスタンス</summary>
               private Thread m_alertReceiveThread = null;
+              /// <summary>受信スレッドを止めるためにUDPクライアントを閉じている間 true</summary>
+              private volatile bool m_closingReceiver = false;
               /// <summary>アラート受信モード時の通知アイコン画像を格納するアイコンのインスタンス</summary>
               private Icon m_waitModeIcon = null;
               /// <summary>アラート発生モード時の通知アイコン画像を格納するアイコンのインスタンス（立位）</summary>
@@ -135,7 +137,15 @@ namespace SimpleAlert.AlertReceiver
               [STAThread]
               private static void Main()
               {
-                     Application.Run(new MainForm());
+                     // The form is only the settings dialog, so it is not shown at start: its
+                     // handle is made for the receive thread's BeginInvoke, Load is raised here,
+                     // and the message loop runs without a main form, which it would show.
+                     using (MainForm form = new MainForm())
+                     {
+                            form.CreateHandle();
+                            form.OnLoad(EventArgs.Empty);
+                            Application.Run();
+                     }
               }
 
               /// <summary>
@@ -156,6 +166,7 @@ namespace SimpleAlert.AlertReceiver
                             // Closing the client unblocks the receive thread so the Join below can
                             // finish. Join must come after Close, or it would wait forever on a
                             // blocked Receive.
+                            this.m_closingReceiver = true;
                             this.m_alertReceiver.Close();
                             // m_alertReceiveThread is created in MainForm_Load, so it is null if
                             // the form is disposed before Load runs.
@@ -389,6 +400,13 @@ namespace SimpleAlert.AlertReceiver
               /// <param name="e">イベントで使うパラメータを格納したオブジェクトへの参照</param>
               private void MainForm_Load(object sender, EventArgs e)
               {
+                     // Load comes again when the form is first shown, and under Mono each time
+                     // its window is made anew (ShowInTaskbar does that); only the first Load,
+                     // raised by Main, sets the program up.
+                     if (this.m_alertReceiveThread != null)
+                     {
+                            return;
+                     }
                      // The form only serves as the settings dialog. It starts minimized and hidden
                      // so that the tray icon is the only visible part until Settings is chosen.
                      this.Visible = false;
@@ -444,9 +462,10 @@ namespace SimpleAlert.AlertReceiver
                      //
                      this.WindowState = FormWindowState.Minimized;
                      // Hiding the form returns the program to tray-only mode. The same steps are
-                     // in CancelButton_Click and must be kept matching.
-                     this.Visible = false;
+                     // in CancelButton_Click and must be kept matching. ShowInTaskbar comes first:
+                     // under Mono changing it makes a new window, which would show again.
                      this.ShowInTaskbar = false;
+                     this.Visible = false;
                      this.m_configMenuItem.Enabled = true;
                      this.m_exitMenuItem.Enabled = true;
               }
@@ -464,8 +483,8 @@ namespace SimpleAlert.AlertReceiver
                      this.WindowState = FormWindowState.Minimized;
                      // Cancel leaves m_port unchanged. ConfigMenuItem_Click loads m_port into the
                      // box again next time, so any edit here is thrown away.
-                     this.Visible = false;
                      this.ShowInTaskbar = false;
+                     this.Visible = false;
                      this.m_configMenuItem.Enabled = true;
                      this.m_exitMenuItem.Enabled = true;
               }
@@ -547,12 +566,14 @@ namespace SimpleAlert.AlertReceiver
                      //
                      // 設定ダイアログを表示する
                      //
+                     // The window is restored before ShowInTaskbar makes it anew, or under Mono the
+                     // new window starts minimized and stays so.
+                     this.WindowState = FormWindowState.Normal;
                      this.ShowInTaskbar = true;
                      // The Settings and Exit items are disabled while the dialog is open, so the
                      // dialog cannot be reopened and the program cannot exit in the middle of a
                      // port change. OK and Cancel turn them back on.
                      this.Visible = true;
-                     this.WindowState = FormWindowState.Normal;
                      this.m_configMenuItem.Enabled = false;
                      this.m_exitMenuItem.Enabled = false;
               }
@@ -566,6 +587,7 @@ namespace SimpleAlert.AlertReceiver
               {
                      // Same shutdown order as Dispose: close the socket first so the blocked
                      // Receive ends, then join the thread, then exit.
+                     this.m_closingReceiver = true;
                      this.m_alertReceiver.Close();
                      if (this.m_alertReceiveThread.IsAlive)
                      {
@@ -588,9 +610,9 @@ namespace SimpleAlert.AlertReceiver
                             // 送信元IPアドレスの格納用インスタンスを生成する
                             IPEndPoint endPoint = new IPEndPoint(IPAddress.Any, 0);
                             // Runs until Receive throws; closing m_alertReceiver from the UI
-                            // thread makes the blocked Receive fail with SocketError.Interrupted,
-                            // which is swallowed below so the thread ends quietly and Join can
-                            // return.
+                            // thread makes the blocked Receive fail (SocketError.Interrupted on
+                            // Windows, TimedOut under Mono on Linux), which is swallowed below so
+                            // the thread ends quietly and Join can return.
                             while (true)
                             {
                                    // 送信されたアラートメッセージを受信する
@@ -606,10 +628,10 @@ namespace SimpleAlert.AlertReceiver
                      }
                      catch (System.Net.Sockets.SocketException ex)
                      {
-                            // ソケット通信の割り込みは処理しない
-                            if (ex.ErrorCode != (int)SocketError.Interrupted)
+                            // ソケット通信の割り込みと、自ら閉じたクライアントの受信失敗は処理しない
+                            if (ex.ErrorCode != (int)SocketError.Interrupted && !this.m_closingReceiver)
                             {
-                                   // ソケット通信の割り込み以外は例外処理する
+                                   // それ以外のソケットエラーは例外処理する
                                    throw new ApplicationException("通信エラーが発生しました: " + ex.Message, ex);
                             }
                      }
@@ -687,6 +709,7 @@ namespace SimpleAlert.AlertReceiver
                      //
                      // 既存のクライアントのインスタンスを破棄する
                      //
+                     this.m_closingReceiver = true;
                      this.m_alertReceiver.Close();
                      // Close has already been called, so the old thread leaves its blocked Receive
                      // and this Join returns. The old thread must be gone before m_alertReceiver
@@ -695,6 +718,7 @@ namespace SimpleAlert.AlertReceiver
                      {
                             this.m_alertReceiveThread.Join();
                      }
+                     this.m_closingReceiver = false;
                      //
                      // アイドル状態にする
                      //
