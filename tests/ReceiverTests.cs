@@ -186,6 +186,8 @@ public class ReceiverTests : IDisposable
 		Assert.False(thread.IsAlive);
 		Listen(port).Close();
 		Assert.Null(Failure);
+		// A receive thread that was between two Receives when the socket closed ends quietly.
+		Call(form, "AlertReceiveThread");
 	}
 
 	[Fact]

@@ -86,6 +86,13 @@ public class SenderTests : IDisposable
 			Assert.Same(box, form.ActiveControl);
 			On(form, () => { box.Text = "  "; Get<Button>(form, "m_sendButton").PerformClick(); });
 			Assert.Null(Receive(listener, 500));
+			// A send that fails shows its error, keeps the message and the button.
+			typeof(Sender).GetField("m_sendHost", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, "no.such.host.invalid");
+			form.BeginInvoke((Action)(() => { box.Text = "kept"; Call(form, "ProcessDialogKey", Keys.Enter); }));
+			Form error = Find<Form>(f => f != form && f.Visible);
+			On(error, error.Close);
+			Until(() => Get<Button>(form, "m_sendButton").Enabled);
+			Assert.Equal("kept", box.Text);
 		}
 	}
 

@@ -447,16 +447,18 @@ namespace SimpleAlert.AlertReceiver
                                   this.RebootReadThread(port);
                                   this.m_port = port;
                            }
+                           //
+                           // 設定ファイルの内容を更新する
+                           //
+                           // A config that cannot be loaded or saved shows its error the same way;
+                           // the new port then stays in use for this session.
+                           this.SaveConfig();
                      }
                      catch (Exception ex)
                      {
                            MessageBox.Show(ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                            return;
                      }
-                     //
-                     // 設定ファイルの内容を更新する
-                     //
-                     this.SaveConfig();
                      //
                      // 処理を終了する
                      //
@@ -611,8 +613,10 @@ namespace SimpleAlert.AlertReceiver
                             IPEndPoint endPoint = new IPEndPoint(IPAddress.Any, 0);
                             // Runs until Receive throws; closing m_alertReceiver from the UI
                             // thread makes the blocked Receive fail (SocketError.Interrupted on
-                            // Windows, TimedOut under Mono on Linux), which is swallowed below so
-                            // the thread ends quietly and Join can return.
+                            // Windows, TimedOut under Mono on Linux), or the next Receive throw
+                            // ObjectDisposedException when the close comes between two of them;
+                            // both are swallowed below so the thread ends quietly and Join can
+                            // return.
                             while (true)
                             {
                                    // 送信されたアラートメッセージを受信する
@@ -634,6 +638,10 @@ namespace SimpleAlert.AlertReceiver
                                    // それ以外のソケットエラーは例外処理する
                                    throw new ApplicationException("通信エラーが発生しました: " + ex.Message, ex);
                             }
+                     }
+                     catch (ObjectDisposedException)
+                     {
+                            // 自ら閉じたクライアントでの受信は処理しない
                      }
                      catch (System.Threading.ThreadAbortException)
                      {

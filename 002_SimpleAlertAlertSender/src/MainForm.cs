@@ -207,10 +207,21 @@ namespace SimpleAlert.AlertSender
 		private void SendButton_Click(object sender, System.EventArgs e)
 		{
 			// The send runs on the UI thread, so the button stays disabled only while the datagram
-			// is being sent.
+			// is being sent. A failed send shows its error and keeps the message in the box.
 			m_sendButton.Enabled = false;
-			AlertSend(m_sendHost, m_sendPort, m_alertTextBox.Text.Trim());
-			m_sendButton.Enabled = true;
+			try
+			{
+				AlertSend(m_sendHost, m_sendPort, m_alertTextBox.Text.Trim());
+			}
+			catch( Exception ex )
+			{
+				MessageBox.Show(this, ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				return;
+			}
+			finally
+			{
+				m_sendButton.Enabled = true;
+			}
 
 			// テキストボックスをクリア
 			m_alertTextBox.Clear();
@@ -234,8 +245,14 @@ namespace SimpleAlert.AlertSender
 			// Each alert opens a fresh client connected to host and port, sends one datagram, and
 			// closes it; no socket is kept between sends.
 			UdpClient udpSender = new UdpClient(host, port);
-			udpSender.Send(message_data, message_data.Length);
-			udpSender.Close();
+			try
+			{
+				udpSender.Send(message_data, message_data.Length);
+			}
+			finally
+			{
+				udpSender.Close();
+			}
 		}
 
 		private void SaveConfig()
