@@ -246,7 +246,7 @@ namespace SimpleAlert.AlertSender
 			this.Name = "SettingForm";
 			this.ShowInTaskbar = false;
 			this.Text = "Alert Sender - 設定";
-			this.Load += new System.EventHandler(this.MainForm_Load);
+			this.Load += new System.EventHandler(this.SettingForm_Load);
 			this.m_tabControl.ResumeLayout(false);
 			this.m_netConfigTabPage.ResumeLayout(false);
 			((System.ComponentModel.ISupportInitialize)(this.m_portNumericUpDown)).EndInit();
@@ -285,7 +285,7 @@ namespace SimpleAlert.AlertSender
 			}
 		}
 
-		private void MainForm_Load(object sender, System.EventArgs e)
+		private void SettingForm_Load(object sender, System.EventArgs e)
 		{
 			// Setting Value throws if the port is outside the control's range of 0 to 65535.
 			m_portNumericUpDown.Value = m_port;
