@@ -564,7 +564,7 @@ namespace SimpleAlert.AlertReceiver
                      //
                      // 数値アップダウンボックスに値を設定する
                      //
-                     this.m_portNumericUpDown.Value = (decimal)this.m_port;
+                     this.m_portNumericUpDown.Value = this.m_port;
                      //
                      // 設定ダイアログを表示する
                      //

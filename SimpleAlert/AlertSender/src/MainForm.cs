@@ -156,11 +156,9 @@ namespace SimpleAlert.AlertSender
 			{
 				// Exactly one argument sends it as the message and exits without a window; zero or
 				// two or more arguments open the form instead.
-				int count = args.Length;
-				if( count==1 )
+				if( args.Length==1 )
 				{
-					string alert = args[0];
-					AlertSend(host, port, alert);
+					AlertSend(host, port, args[0]);
 				}
 				else
 				{

@@ -40,8 +40,7 @@ namespace SimpleAlert.AlertSender
 			//
 			InitializeComponent();
 
-			string message = string.Format(m_versionLabel.Text, "AlertSender", Application.ProductVersion);
-			m_versionLabel.Text = message;
+			m_versionLabel.Text = string.Format(m_versionLabel.Text, "AlertSender", Application.ProductVersion);
 
 			// アセンブリ情報から著作権を取得
 			{
