@@ -71,7 +71,7 @@ static class Program
 		{
 			Thread.Sleep(50);
 		}
-		Assert.True(condition());
+		Assert.True(condition(), Failure == null ? null : "Main threw " + Failure);
 	}
 
 	public static T Get<T>(object target, string field)
